@@ -1,0 +1,16 @@
+using ApiConceptsFramework.Contract;
+using System.Collections.Generic;
+
+namespace ApiConceptsFramework.HCs
+{
+    public class ConfigStringInputData : IHcEvaluationInput
+    {
+        public List<ConfigStringValue> ConfigStrings { get; set; }
+
+        public ConfigStringInputData()
+            : base()
+        {
+            ConfigStrings = new List<ConfigStringValue>();
+        }
+    }
+}

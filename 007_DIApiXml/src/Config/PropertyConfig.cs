@@ -1,0 +1,8 @@
+namespace DIApi.Xml.Config
+{
+    internal class PropertyConfig
+    {
+        public string Name { get; set; }
+        public string Binding { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DalviNor.Contracts.CcrExtensions
+{
+    public interface IRemotableReceiverTask
+    {
+        IRemotableTask RemotableTask { get; }
+    }
+}

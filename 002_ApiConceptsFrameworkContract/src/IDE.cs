@@ -14,6 +14,11 @@ namespace ApiConceptsFramework.Contract
         /// <summary>
         /// Eclipse or any similar IDE with auto-complete capability.
         /// </summary>
-        EclipseOrSimilar
+        EclipseOrSimilar,
+
+        /// <summary>
+        /// No IDE named: the user's IDE is unknown or not specified.
+        /// </summary>
+        Unknown
     }
 }

@@ -24,7 +24,7 @@ namespace ApiConceptsFramework.FluentApi
         {
             _apiAssemblies = new List<Assembly>(apiAssemblies);
             _referencedAssemblies = new List<Assembly>(apiAssemblies);
-            IDE = IDE.VsEdit;
+            IDE = IDE.VisualStudioOrSimilar;
         }
 
         public void SetAssemblyRefs(params Assembly[] assemblies)
@@ -398,7 +398,7 @@ namespace ApiConceptsFramework.FluentApi
             var hcDataList = new List<HcEvaluationResult>();
             foreach (var hc in HighLevelConcepts.List)
             {
-                var evalOutput = hc.Evaluate(_apiAssemblies, _data, GethcInputData(hc), hcDataList, IDE.VsEdit);
+                var evalOutput = hc.Evaluate(_apiAssemblies, _data, GethcInputData(hc), hcDataList, IDE.VisualStudioOrSimilar);
                 if (evalOutput != null)
                     hcDataList.Add(evalOutput);
             }

@@ -55,7 +55,7 @@ namespace DIApi.Attributes
                         From = bindingType.Binding.BoundType,
                         To = bindingType.Type,
                         Name = bindingType.Binding.Name,
-                        Scope = bindingType.Binding.Scope
+                        Scope = (Base.Scope)bindingType.Binding.Scope
                     });
             }
         }

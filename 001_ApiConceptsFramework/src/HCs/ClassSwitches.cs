@@ -28,7 +28,7 @@ namespace ApiConceptsFramework.HCs
 		public const float SwitchMultiplierForNewConcepts = 2.5f;
 		public const float MinPercentOfNewConcepts = 0.2f;
 
-		public HcEvaluationResult Evaluate(List<Assembly> apiAssemblies, IEnumerable<ConceptInstance> data, IHcEvaluationInput hcInputData, IEnumerable<HcEvaluationResult> otherHcData, IDE ide = IDE.NONE)
+		public HcEvaluationResult Evaluate(List<Assembly> apiAssemblies, IEnumerable<ConceptInstance> data, IHcEvaluationInput hcInputData, IEnumerable<HcEvaluationResult> otherHcData, IDE ide = IDE.Unknown)
 		{
 			if (hcInputData == null)
 				return null;

@@ -15,7 +15,7 @@ namespace ApiConceptsFramework.HCs
         public const float ConfigStringElementUsageComplexity = 9f;
         private static readonly LearningEffect UsageLearningEffect = new LearningEffect(0.5f, 1.5f);
 
-        public HcEvaluationResult Evaluate(List<System.Reflection.Assembly> apiAssemblies, IEnumerable<ConceptInstance> data, IHcEvaluationInput hcInputData, IEnumerable<HcEvaluationResult> otherHcData, IDE ide = IDE.NotSpecified)
+        public HcEvaluationResult Evaluate(List<System.Reflection.Assembly> apiAssemblies, IEnumerable<ConceptInstance> data, IHcEvaluationInput hcInputData, IEnumerable<HcEvaluationResult> otherHcData, IDE ide = IDE.Unknown)
         {
             if (hcInputData == null)
                 return null;

@@ -9,7 +9,7 @@ namespace ApiConceptsFramework.HCs
 {
     public class Factory : IHighLevelConcept
     {
-        public HcEvaluationResult Evaluate(List<Assembly> apiAssemblies, IEnumerable<ConceptInstance> data, IHcEvaluationInput hcInputData, IEnumerable<HcEvaluationResult> otherHcData, IDE ide = IDE.NotSpecified)
+        public HcEvaluationResult Evaluate(List<Assembly> apiAssemblies, IEnumerable<ConceptInstance> data, IHcEvaluationInput hcInputData, IEnumerable<HcEvaluationResult> otherHcData, IDE ide = IDE.Unknown)
         {
             var instanceCreationsOfApiTypes = data.Where(c => c.Concept is MethodCall && c.Target.Member.IsStatic() && c.Target.Type == c.Target.Member.DeclaringType && apiAssemblies.Contains(((MethodInfo)c.Target.Member).ReturnType.Assembly));
 

@@ -32,7 +32,7 @@ namespace ApiConceptsFramework.HCs
 		public const int AdditionalComplexityForFirstUsage = 5;
 		public const int ReducedComplexityOfReturnValue = -2;
 
-		public HcEvaluationResult Evaluate(List<Assembly> apiAssemblies, IEnumerable<ConceptInstance> data, IHcEvaluationInput hcInputData, IEnumerable<HcEvaluationResult> otherHcData, IDE ide = IDE.NONE)
+		public HcEvaluationResult Evaluate(List<Assembly> apiAssemblies, IEnumerable<ConceptInstance> data, IHcEvaluationInput hcInputData, IEnumerable<HcEvaluationResult> otherHcData, IDE ide = IDE.Unknown)
 		{
 			if (hcInputData == null)
 				return null;

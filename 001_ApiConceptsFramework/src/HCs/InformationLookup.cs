@@ -21,7 +21,7 @@ namespace ApiConceptsFramework.HCs
 
         public Type InputDataType { get { return typeof(InformationLookupInputData); } }
 
-        public HcEvaluationResult Evaluate(List<System.Reflection.Assembly> apiAssemblies, IEnumerable<ConceptInstance> data, IHcEvaluationInput hcInputData, IEnumerable<HcEvaluationResult> otherHcData, IDE ide = IDE.NotSpecified)
+        public HcEvaluationResult Evaluate(List<System.Reflection.Assembly> apiAssemblies, IEnumerable<ConceptInstance> data, IHcEvaluationInput hcInputData, IEnumerable<HcEvaluationResult> otherHcData, IDE ide = IDE.Unknown)
         {
             if (hcInputData == null)
                 return null;

@@ -35,7 +35,7 @@ namespace ApiConceptsFramework.HCs
 			get { return typeof(XmlInputData); }
 		}
 
-		public HcEvaluationResult Evaluate(List<Assembly> apiAssemblies, IEnumerable<ConceptInstance> data, IHcEvaluationInput hcInputData, IEnumerable<HcEvaluationResult> otherHcData, IDE ide = IDE.NONE)
+		public HcEvaluationResult Evaluate(List<Assembly> apiAssemblies, IEnumerable<ConceptInstance> data, IHcEvaluationInput hcInputData, IEnumerable<HcEvaluationResult> otherHcData, IDE ide = IDE.Unknown)
 		{
 			if (hcInputData == null)
 				return null;

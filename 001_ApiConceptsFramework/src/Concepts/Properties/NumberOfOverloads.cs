@@ -10,7 +10,7 @@ namespace ApiConceptsFramework.Concepts.Properties
     {
         internal const float NumberOfOverloadsToComplexityFactor = 1;
 
-        public float CalculateComplexity(MeasurableTarget target, Contract.IDE ide = Contract.IDE.NotSpecified)
+        public float CalculateComplexity(MeasurableTarget target, Contract.IDE ide = Contract.IDE.Unknown)
         {
             if (!(target.Member is MethodInfo) && !(target.Member is ConstructorInfo))
                 throw new ArgumentException("Target must be a MethodInfo or ConstructorInfo!", "target");
@@ -43,7 +43,7 @@ namespace ApiConceptsFramework.Concepts.Properties
                     .ThenBy(m => m.ToPrintableString(target.Type.Name)).ToList();
         }
 
-        public IEnumerable<string> GetSuggestions(MeasurableTarget target, Contract.IDE ide = Contract.IDE.NotSpecified)
+        public IEnumerable<string> GetSuggestions(MeasurableTarget target, Contract.IDE ide = Contract.IDE.Unknown)
         {
             return new string[0];
         }

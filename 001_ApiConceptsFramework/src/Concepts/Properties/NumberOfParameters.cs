@@ -12,7 +12,7 @@ namespace ApiConceptsFramework.Concepts.Properties
         internal const float ParameterComplexity = 2.5f; //1+parameter check (can be bypassed through overloads)
         internal const int ReturnParameterComplexity = 7;
 
-        public float CalculateComplexity(MeasurableTarget target, IDE ide = IDE.NotSpecified)
+        public float CalculateComplexity(MeasurableTarget target, IDE ide = IDE.Unknown)
         {
             if (!(target.Member is MethodInfo) && !(target.Member is ConstructorInfo))
                 throw new ArgumentException("target.Member must be a MethodInfo or ConstructorInfo!", "target");
@@ -47,7 +47,7 @@ namespace ApiConceptsFramework.Concepts.Properties
             return numberOfParameters;
         }
 
-        public IEnumerable<string> GetSuggestions(MeasurableTarget target, IDE ide = IDE.NotSpecified)
+        public IEnumerable<string> GetSuggestions(MeasurableTarget target, IDE ide = IDE.Unknown)
         {
             var numberOfParams = ((MethodBase)target.Member).GetParameters().Length;
             if(numberOfParams >= NumberOfParamsForSuggestingReduction)

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace BruteForceSerializer.Contract.Internal
+{
+	public interface INormalizedObject
+	{
+		int Id { get; }
+		string Typename { get; }
+		IEnumerable<INormalizedField> Fields { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace BruteForceSerializer.Contract.Internal
+{
+	public interface INormalizedReference
+	{
+		int ObjectId { get; }
+	}
+}

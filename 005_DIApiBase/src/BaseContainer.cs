@@ -76,6 +76,8 @@ namespace DIApi.Base
         // separate instances.
         if (binding.Scope == Scope.Singleton && binding.SingletonInstance != null)
           return binding.SingletonInstance;
+        if (binding.Scope == Scope.Thread && binding.ThreadInstance.Value != null)
+          return binding.ThreadInstance.Value;
       }
 
       var injectionDef = GetInjectionDefinition(t);
@@ -92,6 +94,8 @@ namespace DIApi.Base
         // build is retried next time.
         if (binding != null && binding.Scope == Scope.Singleton)
           binding.SingletonInstance = instance;
+        if (binding != null && binding.Scope == Scope.Thread)
+          binding.ThreadInstance.Value = instance;
 
         return instance;
       }
@@ -205,11 +209,11 @@ namespace DIApi.Base
 
       foreach (var binding in injectionDef.Properties)
       {
-        // Matching is by binding.Name, not PropertyName; with both From and Name null, the first
-        // public property is taken.
+        // Matching is by PropertyName; with both From and PropertyName null, the first public
+        // property is taken.
         var prop = propInfos.FirstOrDefault(p =>
           (binding.From == null || p.PropertyType == binding.From) &&
-          (binding.Name == null || p.Name == binding.Name));
+          (binding.PropertyName == null || p.Name == binding.PropertyName));
 
         // A binding that matches no property is silently ignored.
         if (prop != null)

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 
 namespace DIApi.Base
 {
@@ -10,6 +11,7 @@ namespace DIApi.Base
     public Binding()
     {
       Scope = Scope.Transient;
+      ThreadInstance = new ThreadLocal<object>();
     }
 
     public Type From { get; set; }
@@ -18,5 +20,6 @@ namespace DIApi.Base
     public Scope Scope { get; set; }
     public string ToBinding { get; set; }
     public object SingletonInstance { get; set; }
+    public ThreadLocal<object> ThreadInstance { get; private set; }
   }
 }

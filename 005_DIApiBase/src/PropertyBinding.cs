@@ -1,7 +1,7 @@
 namespace DIApi.Base
 {
   /// <summary>
-  /// PropertyName is not read by BaseContainer; matching uses the inherited Name.
+  /// Adds a property name filter; null matches any property.
   /// </summary>
   public class PropertyBinding : Binding
   {

@@ -4,7 +4,7 @@ namespace DIApi.Base
   {
     Singleton,
     /// <summary>
-    /// BaseContainer gives Thread no special handling, so it acts like Transient.
+    /// One instance per binding and thread, cached like a singleton on the Binding.
     /// </summary>
     Thread,
     Transient

@@ -65,7 +65,7 @@ namespace TypeResolve
                 return currentAssemblies;
 
             var result = currentAssemblies != null ? currentAssemblies.ToList() : new List<Assembly>();
-				string dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+				string dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             LoadAssembliesFromPath(dir, result);
 
             assembliesLoaded = true;

@@ -50,7 +50,7 @@ namespace ApiConceptsFramework.Concepts.Properties
 
         public int CountMembersBefore(IEnumerable<MethodBase> members, MemberInfo member, string typename)
         {
-            return members.TakeWhile(m => m != member).Count();
+            return members.TakeWhile(m => !m.HasSameMetadataDefinitionAs(member)).Count();
         }
 
     }

@@ -127,6 +127,8 @@ namespace DalviNor.Dialogs
         {
             try
             {
+                // A message that arrives disarms the timer and timeout action of the last Reply.
+                ResetReplyTimeout();
                 ProcessMessage(message);
             }
             finally

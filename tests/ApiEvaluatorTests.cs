@@ -36,6 +36,10 @@ namespace Tests.Api
     public class Step1 { public Step2 Next() { return new Step2(); } }
     public class Step2 { public Step1 Back() { return new Step1(); } }
 
+    public interface IBag<T> { int Count(); }
+    public struct Bag : IBag<int> { public int Count() { return 0; } }
+    public static class BagExtensions { public static bool IsEmpty<T>(this IBag<T> bag) { return bag.Count() == 0; } }
+
     public class ApiEvaluatorTests
     {
         private const float InstanceMembers = 7 / 18f, StaticMembers = 2 / 18f;
@@ -195,6 +199,24 @@ namespace Tests.Api
         }
 
         [Fact]
+        public void Extension_methods_count_as_members_where_their_namespace_is_in_scope()
+        {
+            var evaluator = NewEvaluator();
+            evaluator.MethodCall<IBag<int>>(b => b.Count());
+            evaluator.MethodCall<Bag>(b => b.Count());
+            var outside = NewEvaluator();
+            outside.SetUsings();
+            outside.MethodCall<Tests.ApiBags.Sack>(s => s.Count());
+
+            var details = string.Join("\n", Print(evaluator, details: true).Concat(Print(outside, details: true)));
+            // Count, IsEmpty and the global IsFull; a struct also has ValueType's Equals, GetHashCode and ToString.
+            Assert.Contains("IBag<>.Count()\nSearch Properties:\n  NumberOfMembers=" + (2 / 18f).ToString(CultureInfo.InvariantCulture) + "\n", details);
+            Assert.Contains("Bag.Count()\nSearch Properties:\n  NumberOfMembers=" + (5 / 18f).ToString(CultureInfo.InvariantCulture) + "\n", details);
+            // Tests.Api is in scope through the usings only, not as a prefix of Tests.ApiBags.
+            Assert.Contains("Sack.Count()\nSearch Properties:\n  NumberOfMembers=" + (1 / 18f).ToString(CultureInfo.InvariantCulture) + "\n", details);
+        }
+
+        [Fact]
         public void Learning_effect_lowers_cost_along_its_curves_and_refuses_usage_below_one()
         {
             Assert.Equal(10f, LearningEffect.Usage.CalculateComplexity(10, 1, 0), 4);
@@ -323,4 +345,14 @@ namespace Tests.Api
             Assert.Contains(Note("  Use the factory pattern only when there are many instantiation options, otherwise normal instantiation should be preferred!"), lines);
         }
     }
+}
+
+namespace Tests.ApiBags
+{
+    public class Sack : Tests.Api.IBag<int> { public int Count() { return 0; } }
+}
+
+public static class GlobalBagExtensions
+{
+    public static bool IsFull<T>(this Tests.Api.IBag<T> bag) { return false; }
 }

@@ -34,7 +34,7 @@ namespace ApiConceptsFramework
         {
             //Generic name mangling: The type name ends with `n where n is the number of type parameters.
             if (type.IsGenericType)
-                return type.Name.Substring(0, type.Name.Length - 2) + "<" + String.Join(",", type.GetGenericArguments().Select(t => "")) + ">";
+                return type.Name.Split('`')[0] + "<" + String.Join(",", type.GetGenericArguments().Select(t => "")) + ">";
             return type.Name;
         }
 

@@ -76,7 +76,7 @@ namespace ApiConceptsFramework
         {
             var allExtensionMethods = GetOrCreateListOfAllExtensionMethods(target.ReferencedAssemblies);
             return from m in allExtensionMethods
-                   where ((target.CurrentUsings != null && target.CurrentUsings.Contains(m.NameSpace)) || (target.Type.Namespace != null && target.Type.Namespace.StartsWith(m.NameSpace)))
+                   where ((target.CurrentUsings != null && target.CurrentUsings.Contains(m.NameSpace)) || m.NameSpace == null || (target.Type.Namespace != null && (target.Type.Namespace + ".").StartsWith(m.NameSpace + ".")))
                        && (m.ExtendedType.IsAssignableFrom(target.Type) || IsGenericTypeDefAndInheritedOrImplementedBy(m.ExtendedType, target.Type))
                    select m.Method;
         }
@@ -95,7 +95,9 @@ namespace ApiConceptsFramework
                 return false;
             
             genericTypeDef = genericTypeDef.GetGenericTypeDefinition();
-            if (type.IsValueType)
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == genericTypeDef)
+                return true;
+            if (type.IsValueType && !genericTypeDef.IsInterface)
                 return false;
             var hasGenericTypeDefAsBaseOrInterface =  genericTypeDef.IsInterface ? type.GetInterfaces().Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == genericTypeDef)
                                                                                 : type.GetBaseTypes().Any(t => t.IsGenericType && t.GetGenericTypeDefinition() == genericTypeDef);

@@ -21,7 +21,7 @@ namespace ApiConceptsFramework.Concepts.Properties
         {
             int numberOfClasses = GetNumberOfClassesInPackage(target.Type);
 
-            if (numberOfClasses <= 20) yield break;
+            if (numberOfClasses <= NumberOfClassesForSuggestingReduction) yield break;
 
             yield return "There is a high number of " + numberOfClasses + " classes in namespace " + target.Type.Namespace + ", which may make the class " + target.Type.Name + " hard to find. Consider restructuring/adding additional namespaces.";
         }

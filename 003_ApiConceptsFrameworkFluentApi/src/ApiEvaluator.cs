@@ -398,7 +398,7 @@ namespace ApiConceptsFramework.FluentApi
             var hcDataList = new List<HcEvaluationResult>();
             foreach (var hc in HighLevelConcepts.List)
             {
-                var evalOutput = hc.Evaluate(_apiAssemblies, _data, GethcInputData(hc), hcDataList, IDE.VisualStudioOrSimilar);
+                var evalOutput = hc.Evaluate(_apiAssemblies, _data, GethcInputData(hc), hcDataList, IDE);
                 if (evalOutput != null)
                     hcDataList.Add(evalOutput);
             }

@@ -71,7 +71,7 @@ namespace DIApi.Base
     {
       if (binding != null)
       {
-        t = binding.To;
+        t = binding.To ?? t;
         // A singleton is cached on the Binding itself, so two bindings to the same type keep
         // separate instances.
         if (binding.Scope == Scope.Singleton && binding.SingletonInstance != null)

@@ -226,5 +226,14 @@ namespace Tests.DI
             var ex = Assert.Throws<DIApi.Xml.ContainerConfigurationException>(() => new DIApi.Xml.DIContainer(Write(xml)));
             Assert.Equal(message, ex.Message);
         }
+
+        [Fact]
+        public void A_type_from_a_loaded_assembly_outside_the_program_folder_is_found_after_a_miss()
+        {
+            Assert.Throws<DIApi.Xml.ContainerConfigurationException>(() => new DIApi.Xml.DIContainer(Write(
+                "<Container><Bindings><Binding type=\"Tests.DI.Nothing\" bindTo=\"Tests.DI.FileLog\"/></Bindings></Container>")));
+            Assert.NotNull(new DIApi.Xml.DIContainer(Write(
+                "<Container><Bindings><Binding type=\"System.Xml.Linq.XNode\" bindTo=\"System.Xml.Linq.XComment\"/></Bindings></Container>")));
+        }
     }
 }

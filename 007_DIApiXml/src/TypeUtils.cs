@@ -39,7 +39,7 @@ namespace DIApi.Xml
 
             if (type == null && !assembliesLoaded)
             {
-                currentAssemblies = LoadCurrentAssemblies().ToList();
+                currentAssemblies = currentAssemblies.Union(LoadCurrentAssemblies()).ToList();
                 return SearchType(typeName);
             }
 

@@ -64,5 +64,11 @@ namespace Tests.Resolve
             Assert.Equal(typeof(Outer[,]), TypeUtils.MakeArrayType(typeof(Outer), 2));
             Assert.Equal(typeof(Outer[]), TypeUtils.MakeArrayType(typeof(Outer)));
         }
+
+        [Fact]
+        public void Formatter_reads_a_null_root_back_as_null()
+        {
+            Assert.Null(BruteForceSerializer.Formatting.Formatter.DeFormat(BruteForceSerializer.Formatting.Formatter.Format(null, false)));
+        }
     }
 }

@@ -38,8 +38,10 @@ namespace TypeResolve
 
         public static void AddTypeMapping(Type type, string name)
         {
-            nameCache[type] = name;
-            typeCache[name] = type;
+            lock (nameCache)
+                nameCache[type] = name;
+            lock (typeCache)
+                typeCache[name] = type;
         }
 
         public static string TypeToString(Type type)

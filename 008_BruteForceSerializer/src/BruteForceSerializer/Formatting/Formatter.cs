@@ -79,6 +79,7 @@ namespace BruteForceSerializer.Formatting
 			{
 				var jtr = new JsonTextReader(sr);
 				jtr.Read();
+				if (jtr.TokenType == JsonToken.Null) return null;
 
 			    return (INormalizedObject)DeFormat(jtr);
 			}

@@ -139,7 +139,8 @@ namespace DalviNor.Core
                 }
                 task.Subscription.PublishProcessorPort.Clear();
                 log.Info("AlvaliaPublisher: Port removed that is no more available: " + task.PortID + ": " + alvaliaEx.Message);
-            } catch (Exception) {
+            } catch (Exception ex) {
+                log.Error("AlvaliaPublisher: Error publishing message to port: " + task.PortID, ex);
             }
         }
     }

@@ -63,6 +63,7 @@ namespace TypeResolve
                        {
                            System.Windows.Resources.StreamResourceInfo sri = System.Windows.Application.GetResourceStream(new Uri(asmPart.Source, UriKind.Relative));
                            Assembly asm = new AssemblyPart().Load(sri.Stream);
+                           sri.Stream.Close();
                            assemblies.Add(asm);
                        }
                    }
@@ -85,6 +86,7 @@ namespace TypeResolve
                 e.Set();
             });
             e.WaitOne();
+            e.Close();
         }
     }
 }

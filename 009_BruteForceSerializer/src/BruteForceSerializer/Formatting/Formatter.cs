@@ -75,6 +75,8 @@ namespace BruteForceSerializer.Formatting
             {
                 JsonTextReader jreader = new JsonTextReader(stringreader);
                 jreader.Read();
+                if (jreader.TokenType == JsonToken.Null)
+                    return null;
                 return (INormalizedObject)DeFormat(jreader);
             }
         }

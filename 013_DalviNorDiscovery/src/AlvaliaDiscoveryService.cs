@@ -84,6 +84,9 @@ namespace DalviNor.Discovery
 			}
 			catch (Exception e)
 			{
+				// A client's next check connects and registers again, e.g. with a restarted server.
+				if (!IsServer)
+					discoveryWorker = null;
 				throw new AlvaliaDiscoveryException("Discovery Server at " + ServerAddress + " could not be reached!", e);
 			}
 		}
@@ -91,7 +94,7 @@ namespace DalviNor.Discovery
 		public void Register(string spaceAddress, Port<DiscoveryRequest> discoveryPort)
 		{
 			log.Debug("Space registered at discovery service: " + spaceAddress);
-			registeredSpaces.Add(spaceAddress, discoveryPort);
+			registeredSpaces[spaceAddress] = discoveryPort;
 		}
 
 		public void UnRegister(string spaceAddress)
@@ -129,7 +132,7 @@ namespace DalviNor.Discovery
 			Dispatcher.AddCausality(c);
 
 			var workerFound = false;
-			foreach (var rs in registeredSpaces.Where(r => r.Key != remoteAddress))
+			foreach (var rs in registeredSpaces.Where(r => r.Key != remoteAddress).ToList())
 			{
 				rs.Value.Post(innerDiscoveryRequest);
 
@@ -196,6 +199,7 @@ namespace DalviNor.Discovery
 					// if a discovery server was stopped and a space using discovery should be stopped at the same time, 
 					// the Timeout exception is rightfully thrown but not useful at this point, so we ignore it
 				}
+				discoveryWorker = null;
 			}
 		}
 
@@ -220,6 +224,7 @@ namespace DalviNor.Discovery
 					}
 					catch (Exception e)
 					{
+						discoveryWorker = null;
 						log.Error("Could not connect to discovery worker.", e);
 					}
 				}

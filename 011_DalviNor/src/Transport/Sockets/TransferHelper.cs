@@ -111,31 +111,29 @@ namespace DalviNor.Transport.Sockets
             remoteAddress = null;
             try
             {
-                byte[] data = new byte[IntByteLength];
-                // A read of zero bytes means the peer has closed the connection.
-                int gesamtLen = stream.Read(data, 0, data.Length);
+                byte[] data;
+                // A read of zero bytes means the peer has closed the connection. Each length is read
+                // whole, even when the network delivers it in pieces.
+                int gesamtLen = ReadData(stream, IntByteLength, out data);
                 if (gesamtLen == 0)
                 {
                     handleEmptyData();
                     return null;
                 }
+                if (gesamtLen != IntByteLength) return null;
                 int dataLen = BitConverter.ToInt32(data, 0);
 
                 //read addressLength
-                data = new byte[IntByteLength];
-                stream.Read(data, 0, data.Length);
+                if (ReadData(stream, IntByteLength, out data) != IntByteLength) return null;
                 int adrLen = BitConverter.ToInt32(data, 0);
                 //read workerTypeLength
-                data = new byte[IntByteLength];
-                stream.Read(data, 0, data.Length);
+                if (ReadData(stream, IntByteLength, out data) != IntByteLength) return null;
                 int workerTypeLen = BitConverter.ToInt32(data, 0);
                 //read messageContextLength
-                data = new byte[IntByteLength];
-                stream.Read(data, 0, data.Length);
+                if (ReadData(stream, IntByteLength, out data) != IntByteLength) return null;
                 int msgContextLen = BitConverter.ToInt32(data, 0);
                 //read messageLength
-                data = new byte[IntByteLength];
-                stream.Read(data, 0, data.Length);
+                if (ReadData(stream, IntByteLength, out data) != IntByteLength) return null;
                 int xamlLen = BitConverter.ToInt32(data, 0);
 
                 // Rejects negative lengths and frames whose parts do not add up to the total. The

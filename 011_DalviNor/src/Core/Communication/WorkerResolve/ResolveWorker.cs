@@ -170,8 +170,8 @@ namespace DalviNor.Core.Communication.WorkerResolve
                 // wait out the full timeout.
                 Arbiter.Activate(dpq, Arbiter.Receive(true, exceptionPort, ex =>
                                                                                {
-                                                                                   waitInfo.Event.Set();
                                                                                    communicationError = true;
+                                                                                   waitInfo.Event.Set();
                                                                                }));
                 messageProcessor(new MessageToSend(workerAddress, commServiceName,
                     new CausalityContext(new CausalityInfo

@@ -8,7 +8,6 @@ namespace ApiConceptsFramework.HCs
         public List<ConfigStringValue> ConfigStrings { get; set; }
 
         public ConfigStringInputData()
-            : base()
         {
             ConfigStrings = new List<ConfigStringValue>();
         }

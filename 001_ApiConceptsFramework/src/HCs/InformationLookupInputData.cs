@@ -8,7 +8,6 @@ namespace ApiConceptsFramework.HCs
         public List<ConceptWithLookup> ConceptsRequiringLookup { get; private set; }
 
         public InformationLookupInputData()
-            : base()
         {
             ConceptsRequiringLookup = new List<ConceptWithLookup>();
         }

@@ -82,10 +82,8 @@ namespace ApiConceptsFramework.HCs
 
 		private float CalculateSearchComplexity(XmlElement xmlElement, bool schemaAvailable)
 		{
-			float result;
-			result = CalculateSearchComplexity(ElementSearchComplexity, xmlElement, schemaAvailable) +
-			         xmlElement.Attributes.Sum(attr => CalculateSearchComplexity(AttributeSearchComplexity, attr, schemaAvailable));
-			return result;
+			return CalculateSearchComplexity(ElementSearchComplexity, xmlElement, schemaAvailable) +
+			       xmlElement.Attributes.Sum(attr => CalculateSearchComplexity(AttributeSearchComplexity, attr, schemaAvailable));
 		}
 
 		private float CalculateSearchComplexity(float baseComplexity, UsedItem item, bool schemaAvailable)
@@ -101,9 +99,8 @@ namespace ApiConceptsFramework.HCs
 
 		private float CalculateUsageComplexity(XmlElement xmlElement, bool schemaAvailable)
 		{
-			float result;
-			result = CalculateUsageComplexity(ElementUsageComplexity, xmlElement, schemaAvailable) +
-			         xmlElement.Attributes.Sum(attr => CalculateUsageComplexity(AttributeUsageComplexity, attr, schemaAvailable));
+			float result = CalculateUsageComplexity(ElementUsageComplexity, xmlElement, schemaAvailable) +
+			               xmlElement.Attributes.Sum(attr => CalculateUsageComplexity(AttributeUsageComplexity, attr, schemaAvailable));
 			if (xmlElement.NeedsLookupOfExternalInformation)
 				result += _externalInformationLookup.CalculateCost(xmlElement);
 			result +=

@@ -24,8 +24,7 @@ namespace ApiConceptsFramework.Concepts.Properties
 
             var positionOfThisMethod = CountMembersBefore(orderedOverloads, target.Member, target.Type.Name);
 
-            var complexity = positionOfThisMethod * NumberOfOverloadsToComplexityFactor;
-            return complexity;
+            return positionOfThisMethod * NumberOfOverloadsToComplexityFactor;
         }
 
         private static IEnumerable<MethodInfo> GetMethodOverloads(MeasurableTarget target)

@@ -18,8 +18,7 @@ namespace ApiConceptsFramework.Concepts.Properties
                 throw new ArgumentException("target.Member must be a MethodInfo or ConstructorInfo!", "target");
 
             var numberOfParameters = CalculateNumberOfParameters(target);
-            var result = CostCalculationExtensions.CalculateIncrementalComplexity(numberOfParameters + NumberOfParamAdaptation, 0f, 0, ParameterComplexity, 0);
-            return result;
+            return CostCalculationExtensions.CalculateIncrementalComplexity(numberOfParameters + NumberOfParamAdaptation, 0f, 0, ParameterComplexity, 0);
         }
 
         private static int CalculateNumberOfParameters(MeasurableTarget target)
@@ -29,8 +28,7 @@ namespace ApiConceptsFramework.Concepts.Properties
             var numberOfGenericParams = mb.IsGenericMethod ? mb.GetGenericArguments().Length : 0;
             var numberOfParams = mb.GetParameters().Length;
 
-            var numberOfParameters = CalculateNumberOfParameters(numberOfParams, numberOfGenericParams, isExtension);
-            return numberOfParameters;
+            return CalculateNumberOfParameters(numberOfParams, numberOfGenericParams, isExtension);
         }
 
         private static int CalculateNumberOfParameters(int parametersCount, int genericParametersCount, bool isExtension)

@@ -398,7 +398,7 @@ namespace ApiConceptsFramework.FluentApi
             var hcDataList = new List<HcEvaluationResult>();
             foreach (var hc in HighLevelConcepts.List)
             {
-                var evalOutput = hc.Evaluate(_apiAssemblies, _data, GethcInputData(hc), hcDataList, IDE);
+                var evalOutput = hc.Evaluate(_apiAssemblies, _data, GetHcInputData(hc), hcDataList, IDE);
                 if (evalOutput != null)
                     hcDataList.Add(evalOutput);
             }
@@ -416,7 +416,7 @@ namespace ApiConceptsFramework.FluentApi
             return obj;
         }
 
-        private IHcEvaluationInput GethcInputData(IHighLevelConcept hc)
+        private IHcEvaluationInput GetHcInputData(IHighLevelConcept hc)
         {
             return _hcInputData.FirstOrDefault(phcd => phcd.GetType() == hc.InputDataType);
         }

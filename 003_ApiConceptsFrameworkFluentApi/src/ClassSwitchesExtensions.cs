@@ -1,5 +1,4 @@
 using System.Linq.Expressions;
-using System.CodeDom.Compiler;
 using ApiConceptsFramework.Contract;
 using ApiConceptsFramework.HCs;
 

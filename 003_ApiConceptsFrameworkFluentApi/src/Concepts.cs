@@ -1,5 +1,3 @@
-using System.CodeDom.Compiler;
-
 namespace ApiConceptsFramework.FluentApi
 {
   class Concepts

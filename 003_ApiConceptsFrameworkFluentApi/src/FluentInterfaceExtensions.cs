@@ -1,6 +1,5 @@
 using System;
 using System.Linq.Expressions;
-using System.CodeDom.Compiler;
 using ApiConceptsFramework.Contract;
 using ApiConceptsFramework.HCs;
 

@@ -1,4 +1,3 @@
-using System.CodeDom.Compiler;
 using ApiConceptsFramework.Contract;
 using ApiConceptsFramework.HCs;
 

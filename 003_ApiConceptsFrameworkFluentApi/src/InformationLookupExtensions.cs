@@ -1,5 +1,4 @@
 using System;
-using System.CodeDom.Compiler;
 using ApiConceptsFramework.Contract;
 using ApiConceptsFramework.HCs;
 

@@ -61,8 +61,7 @@ namespace DIApi.Base
     {
       // Lazy: each enumeration builds fresh transient instances again; singleton bindings return
       // their cached object.
-      var all = bindings.Where(b => b.From == typeof(T)).Select(b => (T)CreateInstance(typeof(T), b));
-      return all;
+      return bindings.Where(b => b.From == typeof(T)).Select(b => (T)CreateInstance(typeof(T), b));
     }
 
     #region Private Methods
@@ -188,14 +187,9 @@ namespace DIApi.Base
 
       // A null From or ParamName acts as a wildcard; the first entry that matches wins, so order
       // in CtorParameters matters.
-      var binding = injectionDef.CtorParameters.FirstOrDefault(p =>
+      return injectionDef.CtorParameters.FirstOrDefault(p =>
         (p.From == null || p.From == param.ParameterType) &&
         (p.ParamName == null || p.ParamName == param.Name));
-
-      if (binding == null)
-        return null;
-
-      return binding;
     }
 
     private void InjectProperties(object instance, InjectionDefinition injectionDef)

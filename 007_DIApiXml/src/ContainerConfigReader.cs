@@ -95,10 +95,10 @@ namespace DIApi.Xml
             }
         }
 
-        private static void CheckIfElementIsNamedCorrectly(XElement ctorParamElement, string name)
+        private static void CheckIfElementIsNamedCorrectly(XElement element, string name)
         {
-            if (ctorParamElement.Name != name)
-                throw new ContainerConfigurationException("Invalid xml element name in configuration: \"" + ctorParamElement.Name + "\"");
+            if (element.Name != name)
+                throw new ContainerConfigurationException("Invalid xml element name in configuration: \"" + element.Name + "\"");
         }
 
         private static void ReadProperties(XElement typeElement, InstantiationConfig typeConfig)

@@ -87,7 +87,7 @@ namespace TypeResolve
                     {
                         stringBuilder.Append(ConvertTypeToString(type.ReflectedType));
                         stringBuilder.Append("+");
-                        stringBuilder.Append(type.Name.Substring(0, type.Name.Length));
+                        stringBuilder.Append(type.Name);
                         stringBuilder.Append("<");
                         stringBuilder.Append(string.Join(",", type.GetGenericArguments().Select(t => ConvertTypeToString(t)).ToArray()));
                         stringBuilder.Append(">");
@@ -97,7 +97,7 @@ namespace TypeResolve
                         {
                             stringBuilder.Append(type.Namespace);
                             stringBuilder.Append(".");
-                            stringBuilder.Append(type.Name.Substring(0, type.Name.Length));
+                            stringBuilder.Append(type.Name);
                         }
                         else
                         {
@@ -177,8 +177,8 @@ namespace TypeResolve
 
 
 
-                    Type generaricType = baseTypeName.IndexOf("+") > -1 ? ConvertStringToType(baseTypeName) : ConvertStringToType(baseTypeName + "`" + argumentTypes.Length);
-                    type = generaricType.MakeGenericType(argumentTypes);
+                    Type genericType = baseTypeName.IndexOf("+") > -1 ? ConvertStringToType(baseTypeName) : ConvertStringToType(baseTypeName + "`" + argumentTypes.Length);
+                    type = genericType.MakeGenericType(argumentTypes);
                 }
                 else
                     type = GetType(typeName);

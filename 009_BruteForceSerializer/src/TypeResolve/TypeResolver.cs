@@ -87,7 +87,7 @@ namespace TypeResolve
                         // nested generics
                         sb.Append(ConvertTypeToString(type.ReflectedType));
                         sb.Append("+");
-                        sb.Append(type.Name.Substring(0, type.Name.Length));
+                        sb.Append(type.Name);
                         sb.Append("<");
                         sb.Append(string.Join(",", type.GetGenericArguments().Select(t => ConvertTypeToString(t)).ToArray()));
                         sb.Append(">");
@@ -97,7 +97,7 @@ namespace TypeResolve
                         // generic type
                         sb.Append(type.Namespace);
                         sb.Append(".");
-                        sb.Append(type.Name.Substring(0, type.Name.Length));
+                        sb.Append(type.Name);
                     }
                     else
                     {

@@ -72,13 +72,13 @@ namespace DalviNor.Dialogs
         private void InitializeReplyTimeout()
         {
             replyTimeoutPort = new Port<DateTime>();
-            // Created disabled (-1, -1); SetReplyTimeout arms it.
-            replyTimeoutTimer = new Timer(new TimerCallback((x) => replyTimeoutPort.Post(DateTime.Now)), null, -1, -1);
+            // Created disabled; SetReplyTimeout arms it.
+            replyTimeoutTimer = new Timer(new TimerCallback((x) => replyTimeoutPort.Post(DateTime.Now)), null, Timeout.Infinite, Timeout.Infinite);
         }
 
         private void ResetReplyTimeout()
         {
-            replyTimeoutTimer.Change(-1, -1);
+            replyTimeoutTimer.Change(Timeout.Infinite, Timeout.Infinite);
             replyTimeoutReceiver = replyTimeoutPort.Receive(
                 (dt) => { throw new InvalidOperationException("Dialog received an unexpected timeout message!"); }
             );
@@ -87,7 +87,7 @@ namespace DalviNor.Dialogs
         private void SetReplyTimeout(int timeout, Action<DateTime> timeoutAction)
         {
             // One-shot: due after timeout ms, no period.
-            replyTimeoutTimer.Change(timeout, -1);
+            replyTimeoutTimer.Change(timeout, Timeout.Infinite);
             replyTimeoutReceiver = replyTimeoutPort.Receive(
                 timeoutTimestamp =>
                 {

@@ -38,16 +38,16 @@ namespace DalviNor.Core
 
                 var portInfo = PortExtensions.GetPortInfo(subscribe.Port);
 
-                Port<PublisherTask> publ_ = new Port<PublisherTask>();
+                Port<PublisherTask> publishProcessorPort = new Port<PublisherTask>();
                     
-                publ_.InstallSequentialReceiver(publisherQueue, ProcessPublisherTask);
+                publishProcessorPort.InstallSequentialReceiver(publisherQueue, ProcessPublisherTask);
 
                 log.Debug("AlvaliaPublisher: Subscribing port (" +
                           (portInfo.IsRemotePort ? portInfo.RemoteAddress + " - " + portInfo.RemotePortID : "local") +
                           ") to type " + subscribe.PortType);
                 Subscription toAdd = new Subscription() {
                                                             Subscriber = subscribe, 
-                                                            PublishProcessorPort = publ_
+                                                            PublishProcessorPort = publishProcessorPort
                                                         };
                 if (portInfo.IsRemotePort)
                     subscriptions[subscribe.PortType][portInfo.RemotePortID] = toAdd;

@@ -189,7 +189,7 @@ namespace DalviNor.Transport.Sockets
             }
             catch (Exception e)
             {
-                handleError(e);;
+                handleError(e);
             }
             
             return null;

@@ -78,9 +78,7 @@ namespace DalviNor.Discovery
 					ResponsePort = discoveryResponsePort
 				});
 
-				var discoveryResponse = discoveryResponsePort.TestSync(20000);
-
-				return discoveryResponse;
+				return discoveryResponsePort.TestSync(20000);
 			}
 			catch (Exception e)
 			{
@@ -128,8 +126,8 @@ namespace DalviNor.Discovery
 
 			var innerDiscoveryRequest = new DiscoveryRequest { WorkerType = req.WorkerType, WorkerName = req.WorkerName, ResponsePort = responsePort };
 
-			var c = new Causality("c", responsePort.P1);
-			Dispatcher.AddCausality(c);
+			var causality = new Causality("c", responsePort.P1);
+			Dispatcher.AddCausality(causality);
 
 			var workerFound = false;
 			foreach (var rs in registeredSpaces.Where(r => r.Key != remoteAddress).ToList())
@@ -164,7 +162,7 @@ namespace DalviNor.Discovery
 				log.Debug("Discovery request processed: Worker not found");
 			}
 
-			Dispatcher.RemoveCausality(c.Name);
+			Dispatcher.RemoveCausality(causality.Name);
 		}
 
 		public void Start()

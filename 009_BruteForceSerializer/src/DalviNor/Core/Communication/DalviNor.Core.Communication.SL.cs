@@ -1,9 +1,16 @@
 namespace DalviNor.Core.Communication
 {
-    internal class RemotePortRegistry : System.IDisposable {
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Threading;
+    using DalviNor.Contracts.Logging;
+    using Microsoft.Ccr.Core;
+
+    internal class RemotePortRegistry : IDisposable {
         private const int DefaultLeaseTimeSeconds = 60;
         private const int PortRegistryCheckInterval = 20000;
-        private readonly System.Threading.Timer portRegistryCheckTimer;
+        private readonly Timer portRegistryCheckTimer;
 
         public int LeaseTimeSeconds { get; set; }
 
@@ -13,24 +20,24 @@ namespace DalviNor.Core.Communication
             }
         }
 
-        private readonly DalviNor.Contracts.Logging.IAlvaliaLogger log = DalviNor.Contracts.Logging.AlvaliaLoggerFactory.CreateInstance(typeof(RemotePortRegistry));
+        private readonly IAlvaliaLogger log = AlvaliaLoggerFactory.CreateInstance(typeof(RemotePortRegistry));
 
-        private readonly System.Collections.Generic.Dictionary<System.Guid, RemotePortRegistry.RemotePortRegistration> strongPorts = new System.Collections.Generic.Dictionary<System.Guid, RemotePortRegistry.RemotePortRegistration>();
+        private readonly Dictionary<Guid, RemotePortRegistration> strongPorts = new Dictionary<Guid, RemotePortRegistration>();
 
-        private readonly System.Collections.Generic.Dictionary<System.Guid, System.WeakReference> weakPorts = new System.Collections.Generic.Dictionary<System.Guid, System.WeakReference>();
+        private readonly Dictionary<Guid, WeakReference> weakPorts = new Dictionary<Guid, WeakReference>();
 
         public RemotePortRegistry() {
             this.LeaseTimeSeconds = DefaultLeaseTimeSeconds;
-            this.portRegistryCheckTimer = new System.Threading.Timer((object obj) => this.CheckPortExpiration(), null, PortRegistryCheckInterval, PortRegistryCheckInterval);
+            this.portRegistryCheckTimer = new Timer(obj => this.CheckPortExpiration(), null, PortRegistryCheckInterval, PortRegistryCheckInterval);
         }
 
-        public System.Guid RegisterPermanently(Microsoft.Ccr.Core.IPort port, System.Guid id) {
+        public Guid RegisterPermanently(IPort port, Guid id) {
             lock (this.strongPorts) {
                 if (!this.strongPorts.ContainsKey(id)) {
-                    this.strongPorts.Add(id, new RemotePortRegistry.RemotePortRegistration {
+                    this.strongPorts.Add(id, new RemotePortRegistration {
                         Port = port,
                         LeaseTimeSeconds = -1,
-                        LastActiveDate = System.DateTime.Now
+                        LastActiveDate = DateTime.Now
                     });
                 }
             }
@@ -38,29 +45,29 @@ namespace DalviNor.Core.Communication
             return id;
         }
 
-        public System.Guid Register(Microsoft.Ccr.Core.IPort port) {
+        public Guid Register(IPort port) {
             lock (this.strongPorts) {
-                System.Nullable<System.Guid> nullable = this.GetIdFromStrongPorts(port);
+                Guid? id = this.GetIdFromStrongPorts(port);
 
-                if (nullable.HasValue) {
-                    this.strongPorts[nullable.Value].LastActiveDate = System.DateTime.Now;
-                    return nullable.Value;
+                if (id.HasValue) {
+                    this.strongPorts[id.Value].LastActiveDate = DateTime.Now;
+                    return id.Value;
                 }
 
                 lock (this.weakPorts) {
-                    nullable = this.GetIdFromWeakPorts(port);
+                    id = this.GetIdFromWeakPorts(port);
 
-                    if (nullable.HasValue && this.MoveFromWeakToStrongPorts(nullable.Value)) {
-                        return nullable.Value;
+                    if (id.HasValue && this.MoveFromWeakToStrongPorts(id.Value)) {
+                        return id.Value;
                     }
                 }
 
-                System.Guid guid = System.Guid.NewGuid();
+                Guid guid = Guid.NewGuid();
 
-                this.strongPorts.Add(guid, new RemotePortRegistry.RemotePortRegistration {
+                this.strongPorts.Add(guid, new RemotePortRegistration {
                     Port = port,
                     LeaseTimeSeconds = this.LeaseTimeSeconds,
-                    LastActiveDate = System.DateTime.Now
+                    LastActiveDate = DateTime.Now
                 });
 
                 this.log.Debug("Port registered with Guid: " + guid);
@@ -69,21 +76,21 @@ namespace DalviNor.Core.Communication
             }
         }
 
-        public Microsoft.Ccr.Core.IPort Resolve(System.Guid id) {
+        public IPort Resolve(Guid id) {
             lock (this.strongPorts) {
                 if (this.strongPorts.ContainsKey(id)) {
-                    this.strongPorts[id].LastActiveDate = System.DateTime.Now;
+                    this.strongPorts[id].LastActiveDate = DateTime.Now;
                     return this.strongPorts[id].Port;
                 } else {
                     lock (this.weakPorts) {
                         if (this.weakPorts.ContainsKey(id)) {
-                            Microsoft.Ccr.Core.IPort port = this.weakPorts[id].Target as Microsoft.Ccr.Core.IPort;
+                            IPort port = this.weakPorts[id].Target as IPort;
 
                             if (port != null && this.MoveFromWeakToStrongPorts(id)) {
                                 return port;
                             } else {
                                 this.weakPorts.Remove(id);
-                                this.log.Warn("Tried to resolve port that has already been garbage collected. ID: " + (object)id);
+                                this.log.Warn("Tried to resolve port that has already been garbage collected. ID: " + id);
                                 return null;
                             }
                         }
@@ -94,37 +101,37 @@ namespace DalviNor.Core.Communication
             return null;
         }
 
-        private System.Nullable<System.Guid> GetIdFromWeakPorts(Microsoft.Ccr.Core.IPort port) {
-            foreach (System.Collections.Generic.KeyValuePair<System.Guid, System.WeakReference> current in this.weakPorts) {
-                if (current.Value.Target == port) {
-                    return new System.Nullable<System.Guid>(current.Key);
+        private Guid? GetIdFromWeakPorts(IPort port) {
+            foreach (KeyValuePair<Guid, WeakReference> entry in this.weakPorts) {
+                if (entry.Value.Target == port) {
+                    return entry.Key;
                 }
             }
 
-            return default(System.Nullable<System.Guid>);
+            return null;
         }
 
-        private System.Nullable<System.Guid> GetIdFromStrongPorts(Microsoft.Ccr.Core.IPort port) {
-            foreach (System.Collections.Generic.KeyValuePair<System.Guid, RemotePortRegistry.RemotePortRegistration> current in this.strongPorts) {
-                if (current.Value.Port == port) {
-                    return new System.Nullable<System.Guid>(current.Key);
+        private Guid? GetIdFromStrongPorts(IPort port) {
+            foreach (KeyValuePair<Guid, RemotePortRegistration> entry in this.strongPorts) {
+                if (entry.Value.Port == port) {
+                    return entry.Key;
                 }
             }
 
-            return default(System.Nullable<System.Guid>);
+            return null;
         }
 
-        private bool MoveFromWeakToStrongPorts(System.Guid id) {
-            Microsoft.Ccr.Core.IPort port = this.weakPorts[id].Target as Microsoft.Ccr.Core.IPort;
+        private bool MoveFromWeakToStrongPorts(Guid id) {
+            IPort port = this.weakPorts[id].Target as IPort;
             this.weakPorts.Remove(id);
 
             if (port == null) {
                 return false;
             } else {
-                this.strongPorts.Add(id, new RemotePortRegistry.RemotePortRegistration {
+                this.strongPorts.Add(id, new RemotePortRegistration {
                     Port = port,
                     LeaseTimeSeconds = this.LeaseTimeSeconds,
-                    LastActiveDate = System.DateTime.Now
+                    LastActiveDate = DateTime.Now
                 });
                 return true;
             }
@@ -137,26 +144,26 @@ namespace DalviNor.Core.Communication
 
         private void RemoveGarbageCollectedWeakPorts() {
             lock (this.weakPorts) {
-                System.Collections.Generic.List<System.Guid> list = System.Linq.Enumerable.ToList<System.Guid>(System.Linq.Enumerable.Select<System.Collections.Generic.KeyValuePair<System.Guid, System.WeakReference>, System.Guid>(System.Linq.Enumerable.Where<System.Collections.Generic.KeyValuePair<System.Guid, System.WeakReference>>(this.weakPorts, (System.Collections.Generic.KeyValuePair<System.Guid, System.WeakReference> p) => !p.Value.IsAlive), (System.Collections.Generic.KeyValuePair<System.Guid, System.WeakReference> p) => p.Key));
+                List<Guid> collectedIds = this.weakPorts.Where(p => !p.Value.IsAlive).Select(p => p.Key).ToList();
 
-                foreach (System.Guid current in list) {
-                    this.weakPorts.Remove(current);
-                    this.log.Debug("Automatically unregistered port because it has already been garbage collected: " + (object)current);
+                foreach (Guid id in collectedIds) {
+                    this.weakPorts.Remove(id);
+                    this.log.Debug("Automatically unregistered port because it has already been garbage collected: " + id);
                 }
             }
         }
 
         private void MakeExpiredStrongPortsToWeakPorts() {
-            System.DateTime now = System.DateTime.Now;
+            DateTime now = DateTime.Now;
 
             lock (this.strongPorts) {
-                System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<System.Guid, RemotePortRegistry.RemotePortRegistration>> list = System.Linq.Enumerable.ToList<System.Collections.Generic.KeyValuePair<System.Guid, RemotePortRegistry.RemotePortRegistration>>(System.Linq.Enumerable.Where<System.Collections.Generic.KeyValuePair<System.Guid, RemotePortRegistry.RemotePortRegistration>>(this.strongPorts, (System.Collections.Generic.KeyValuePair<System.Guid, RemotePortRegistry.RemotePortRegistration> p) => p.Value.LeaseTimeSeconds >= 0 && p.Value.ExpirationDate < now));
+                List<KeyValuePair<Guid, RemotePortRegistration>> expiredPorts = this.strongPorts.Where(p => p.Value.LeaseTimeSeconds >= 0 && p.Value.ExpirationDate < now).ToList();
 
                 lock (this.weakPorts) {
-                    foreach (System.Collections.Generic.KeyValuePair<System.Guid, RemotePortRegistry.RemotePortRegistration> current in list) {
-                        this.strongPorts.Remove(current.Key);
-                        this.weakPorts.Add(current.Key, new System.WeakReference(current.Value.Port));
-                        this.log.Debug("Registration for port expired: " + (object)current.Key);
+                    foreach (KeyValuePair<Guid, RemotePortRegistration> expired in expiredPorts) {
+                        this.strongPorts.Remove(expired.Key);
+                        this.weakPorts.Add(expired.Key, new WeakReference(expired.Value.Port));
+                        this.log.Debug("Registration for port expired: " + expired.Key);
                     }
                 }
             }
@@ -169,11 +176,11 @@ namespace DalviNor.Core.Communication
         private class RemotePortRegistration {
             public int LeaseTimeSeconds { get; set; }
 
-            public System.DateTime LastActiveDate { get; set; }
+            public DateTime LastActiveDate { get; set; }
 
-            public Microsoft.Ccr.Core.IPort Port { get; set; }
+            public IPort Port { get; set; }
 
-            public System.DateTime ExpirationDate {
+            public DateTime ExpirationDate {
                 get {
                     return this.LastActiveDate.AddSeconds(this.LeaseTimeSeconds);
                 }
